@@ -5,7 +5,6 @@ using System.Reflection;
 using VELMENO;
 using VELMENO.UnitTest;
 using System.Windows;
-using Assert = VELMENO.UnitTest.Assert;
 
 namespace IcuTesting.WPF
 {

@@ -6,7 +6,7 @@ using VELMENO;
 using VELMENO.UnitTest;
 using VELMENO.UnitTest.Arch;
 using GuiUtil = VELMENO.GuiUtil;
-using TestFramework = VELMENO.UnitTest.TestFramework;
+using TestFramework = IcuTesting.WPF.TestFramework;
 
 namespace IcuTesting.WPF {
     /// <summary>

@@ -108,6 +108,12 @@ namespace IcuTesting.WPF
                 throw new ArgumentNullException("button");
             }
             var provider = this.GetPeer(ui, PatternInterface.Invoke);
+            if (provider == null)
+            {
+                var toggle = UIElementAutomationPeer.CreatePeerForElement(ui).GetPattern(PatternInterface.Toggle) as IToggleProvider;
+                toggle.Toggle();
+                return;
+            }
             provider.Invoke();
         }
         public void ResizeWindow(Window window, double widthOffset, double heightOffset)

@@ -1,5 +1,5 @@
-using IcuTestConfig = VELMENO.UnitTest.IcuConfigSession;
 using VELMENO;
+using VELMENO.UnitTest;
 
 namespace IcuTesting.WPF
 {
@@ -16,9 +16,9 @@ namespace IcuTesting.WPF
             this.CaptureMethod = 0;
         }
 
-        internal IcuTestConfig ToSession()
+        internal IcuConfigSession ToSession()
         {
-            return new IcuTestConfig
+            return new IcuConfigSession
             {
                 TestDirectory = this.TestDirectory,
                 OnFailShowDialog = this.OnFailShowDialog,

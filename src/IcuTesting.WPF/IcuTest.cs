@@ -5,8 +5,6 @@ using System.Windows.Threading;
 using VELMENO;
 using VELMENO.UnitTest;
 using VELMENO.UnitTest.Arch;
-using GuiUtil = VELMENO.GuiUtil;
-using TestFramework = IcuTesting.WPF.TestFramework;
 
 namespace IcuTesting.WPF {
     /// <summary>
@@ -194,7 +192,7 @@ namespace IcuTesting.WPF {
             if (spec.hwnd == 0) {
                 throw new OperationCanceledException("Cannot find Window handle. Make sure the Window is visible.");
             }
-            spec.Clip = GuiUtil.ViewBounds(view, (Window)null);
+            spec.Clip = GuiUtil.ViewBounds(view, null);
             spec.TestName = testName;
             spec.Note = caption;
             spec.Gallery = gallery;

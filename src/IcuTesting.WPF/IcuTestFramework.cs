@@ -79,7 +79,7 @@ namespace IcuTesting.WPF
         {            
             var lu = AppDomain.CurrentDomain.GetAssemblies()
                     .ToLookup( a => a.FullName.Split(',')[0] );
-            foreach ( TestRunner kind in Enum.GetValues(typeof(TestRunner)).Cast<TestRunner>() )
+            foreach ( TestRunner kind in Enum.GetValues(typeof(TestRunner)) )
             {
                 var tri = new TestRunnerInfo(kind);
                 var name = tri.AssemblyName;

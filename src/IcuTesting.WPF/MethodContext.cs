@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using VELMENO.UnitTest;
-using IcuTestSpec = VELMENO.UnitTest.IcuTestSpec;
 using System.IO;
 
 namespace IcuTesting.WPF

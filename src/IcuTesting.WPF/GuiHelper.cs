@@ -66,8 +66,7 @@ namespace IcuTesting.WPF
                 select new { ui, s }
                 ).Where( a => isValidName(a.s));
 
-            var w2 = v.Select( a => new { a.ui, a.s } );
-            return w2.ToLookup( x => x.s.ToString().Trim(), x => x.ui);
+            return v.ToLookup( x => x.s.ToString().Trim(), x => x.ui);
         }
         IEnumerable<object> get_names(FrameworkElement ui)
         {

@@ -93,9 +93,8 @@ namespace IcuTesting.WPF
         }
         public static string UserAndClassDirectory(Type classUnderTestType)
         {
-            string appdata = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
-            string dir = System.IO.Path.Combine( appdata, System.IO.Path.Combine("IcuTests", classUnderTestType.FullName));
-            return dir;
+            string documents = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            return Path.Combine( documents, Path.Combine("IcuTests", classUnderTestType.FullName));
         }
 
     }

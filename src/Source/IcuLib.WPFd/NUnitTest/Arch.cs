@@ -357,14 +357,12 @@ namespace VELMENO.UnitTest.Arch {
 			if (set == null) {
 				throw new ArgumentNullException("set");
 			}
-			var q=type.Couplings(set.Types);
-			return q;
+			return type.Couplings(set.Types);
 		}
 
 		public static IEnumerable<Type> Couplings(
 				this Type type, IList<Type> types) {
-			var q=types.Where(x=>type.IsCoupledTo(x));
-			return q;
+			return types.Where(x=>type.IsCoupledTo(x));
 		}
 
 		/// <summary>Yields dependent when it is a coupling of type.</summary>
@@ -516,9 +514,7 @@ namespace VELMENO.UnitTest.Arch {
 			if (t.IsInterface) {
 				return false;
 			}
-			var q=t.GetMethods(BindingAll);
-			var r=t.MutableFields();
-			return q.Any() && !r.Any();
+			return t.GetMethods(BindingAll).Any() && !t.MutableFields().Any();
 		}
 
 		/// <summary>Returns the fields that are neither private nor
@@ -541,7 +537,7 @@ namespace VELMENO.UnitTest.Arch {
 				throw new ArgumentNullException("type");
 			}
 			return type.GetFields(BindingAll).Where(f=>!f.IsInitOnly
-				&& !(is_service.rget(f.FieldType)));
+				&& !is_service.rget(f.FieldType));
 		}
 		
 		/// <summary>True when the type is not an interface and all 

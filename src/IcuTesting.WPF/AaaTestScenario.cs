@@ -131,11 +131,11 @@ namespace IcuTesting.WPF
     }
 
     public class WindowScenario<T> : AaaTestScenario, IDisposable
-        where T : System.Windows.UIElement
+        where T : UIElement
     {
         static GuiHelper gui = new GuiHelper();
         private T ui;
-        private System.Linq.ILookup<string, System.Windows.FrameworkElement> lu;
+        private ILookup<string, FrameworkElement> lu;
 
         public T UI
         {
@@ -155,7 +155,7 @@ namespace IcuTesting.WPF
         public Window Window { get; set; }
         public bool Reusable { get; set; }
 
-        public TElement Find<TElement>( string name ) where TElement : System.Windows.FrameworkElement
+        public TElement Find<TElement>( string name ) where TElement : FrameworkElement
         {
             var controls = FindAll<TElement>(name);
             var n = controls.Count();
@@ -174,8 +174,8 @@ namespace IcuTesting.WPF
             return c0;
         }
 
-        public System.Collections.Generic.IEnumerable<TElement> FindAll<TElement>(string name) 
-            where TElement : System.Windows.FrameworkElement
+        public IEnumerable<TElement> FindAll<TElement>(string name) 
+            where TElement : FrameworkElement
         {
             if (name == null)
             {

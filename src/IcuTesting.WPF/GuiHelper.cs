@@ -58,7 +58,7 @@ namespace IcuTesting.WPF
         {
             return this.get_names(ui).FirstOrDefault( this.isValidName ) as string;
         }
-        internal System.Linq.ILookup<string, FrameworkElement> controlLookup(Window w)
+        internal ILookup<string, FrameworkElement> controlLookup(Window w)
         {            
             var v = (
                 from ui in FindAll<FrameworkElement>(w) 
@@ -100,7 +100,7 @@ namespace IcuTesting.WPF
         {
             this.Invoke( button );
         }
-        public void Invoke(System.Windows.UIElement ui)
+        public void Invoke(UIElement ui)
         {
             if (ui == null)
             {
